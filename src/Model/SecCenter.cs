@@ -1,0 +1,71 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace ContactTechnicalSupport.Model
+{
+    internal static class SecCenter
+    {
+        [System.Flags]
+        public enum WSC_SECURITY_PROVIDER_HEALTH : int
+        {
+            WSC_SECURITY_PROVIDER_HEALTH_GOOD = 0,
+            WSC_SECURITY_PROVIDER_HEALTH_NOTMONITORED = 1,
+            WSC_SECURITY_PROVIDER_HEALTH_POOR = 2,
+            WSC_SECURITY_PROVIDER_HEALTH_SNOOZE = 3,
+            WSC_SECURITY_PROVIDER_HEALTH_UNKNOWN = 4
+        }
+
+        [DllImport("wscapi.dll", EntryPoint = "WscGetSecurityProviderHealth")]
+        public static extern int WscGetSecurityProviderHealth(int inValue, ref int outValue);
+
+        public static WSC_SECURITY_PROVIDER_HEALTH GetSecurityProviderHealth(int inputValue)
+        {
+            int outputValue = -1;
+            WscGetSecurityProviderHealth(inputValue, ref outputValue);
+            foreach (WSC_SECURITY_PROVIDER_HEALTH status in Enum.GetValues(typeof(WSC_SECURITY_PROVIDER_HEALTH)))
+            {
+                if ((int)status == outputValue)
+                {
+                    return status;
+                }
+            }
+            return WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_UNKNOWN;
+        }
+
+        public static string GetUACStatus()
+        {
+            WSC_SECURITY_PROVIDER_HEALTH wSC_SECURITY_PROVIDER_HEALTH = GetSecurityProviderHealth(0x20);
+            if (wSC_SECURITY_PROVIDER_HEALTH == WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_GOOD)
+            {
+                return "1";
+            }
+            else if (wSC_SECURITY_PROVIDER_HEALTH == WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_POOR || wSC_SECURITY_PROVIDER_HEALTH == WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_SNOOZE)
+            {
+                return "0";
+            }
+            else
+            {
+                return "";
+            }
+        }
+
+        public static string GetOSUpdateStatus()
+        {
+
+            WSC_SECURITY_PROVIDER_HEALTH wSC_SECURITY_PROVIDER_HEALTH = GetSecurityProviderHealth(0x0002);
+            if (wSC_SECURITY_PROVIDER_HEALTH == WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_GOOD ||
+                wSC_SECURITY_PROVIDER_HEALTH == WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_NOTMONITORED)
+            {
+                return "1";
+            }
+            else if (wSC_SECURITY_PROVIDER_HEALTH == WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_POOR || wSC_SECURITY_PROVIDER_HEALTH == WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_SNOOZE)
+            {
+                return "0";
+            }
+            else
+            {
+                return "";
+            }
+        }
+    }
+}
