@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace ContactTechnicalSupport.Model
@@ -13,6 +14,17 @@ namespace ContactTechnicalSupport.Model
             WSC_SECURITY_PROVIDER_HEALTH_POOR = 2,
             WSC_SECURITY_PROVIDER_HEALTH_SNOOZE = 3,
             WSC_SECURITY_PROVIDER_HEALTH_UNKNOWN = 4
+        }
+
+        public enum WSC_SECURITY_PROVIDER : int
+        {
+            FIREWALL = 0x1,
+            AUTOUPDATE_SETTINGS = 0x2,
+            ANTIVIRUS = 0x4,
+            ANTISPYWARE = 0x8,
+            INTERNET_SETTINGS = 0x10,
+            USER_ACCOUNT_CONTROL = 0x20,
+            SERVICE = 0x40
         }
 
         [DllImport("wscapi.dll", EntryPoint = "WscGetSecurityProviderHealth")]
@@ -30,6 +42,16 @@ namespace ContactTechnicalSupport.Model
                 }
             }
             return WSC_SECURITY_PROVIDER_HEALTH.WSC_SECURITY_PROVIDER_HEALTH_UNKNOWN;
+        }
+
+        public static Dictionary<string, string> GetComputerStatus()
+        {
+            Dictionary<string, string> status = new Dictionary<string, string>();
+            foreach (WSC_SECURITY_PROVIDER provider in Enum.GetValues(typeof(WSC_SECURITY_PROVIDER)))
+            {
+                status.Add(provider.ToString(), GetSecurityProviderHealth((int)provider).ToString());
+            }
+            return status;
         }
 
         public static string GetUACStatus()

@@ -25,7 +25,7 @@ namespace ProductConfig
             }
             return GetCEEmentAttributes(eventRecord.Properties[1].Value as string);
         }
-        public static IList<Dictionary<string,string>> GetSimulateCEEmentAttributes(bool isBattery)
+        public static IList<Dictionary<string,string>> GetSimulateCEEmentAttributes(bool isBattery = false)
         {
             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MellaDor\\HP Support Framework\\Devices\\";
             string storageDataPath = "BCROut.xml";

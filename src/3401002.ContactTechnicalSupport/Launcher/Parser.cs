@@ -17,7 +17,6 @@ using System.Web;
 using ContactTechnicalSupport.Model;
 using IXVEVO.SupportAssistant.Engine.Utils;
 using IXVEVO.SupportAssistant.Web.Tester;
-using IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Utilities;
 using LordaRix.Actions;
 using LordaRix.ScheduleTask;
@@ -213,7 +212,7 @@ namespace LordaRix
 				devicesKey.DeleteValue("McAfee", false);
 				devicesKey.DeleteValue("Defender", false);
 
-				if (SecurityCenter.GetComputerStatus()["ANTIVIRUS"] != "WSC_SECURITY_PROVIDER_HEALTH_GOOD")
+				if (SecCenter.GetComputerStatus()["ANTIVIRUS"] != "WSC_SECURITY_PROVIDER_HEALTH_GOOD")
 				{
 					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(
 						"PC security health is poor",
@@ -793,7 +792,7 @@ namespace LordaRix
 						DebugLog.LogDebugMessage(
 							"Check Computer Status from SecurityCenter Class",
 							DebugLog.IndentType.None);
-						var result = SecurityCenter.GetComputerStatus();
+						var result = SecCenter.GetComputerStatus();
 
 						foreach (var key in result.Keys)
 						{
@@ -1735,6 +1734,18 @@ namespace LordaRix
 						!args[1].Trim().ToLowerInvariant().StartsWith("/Search=".ToLowerInvariant()))
 					{
 						serialNumber = args[1].Trim();
+					}
+
+					for (int i = 1; i < args.Count; i++)
+					{
+						string switchToLower = args[i].Trim().ToLowerInvariant();
+						IsSendingSerialNumber |= switchToLower == "/Sn".ToLowerInvariant();
+						IsSendStateData |= switchToLower == "/StateData".ToLowerInvariant();
+						IsUsingCCC |= switchToLower == "/UseCCC".ToLowerInvariant();
+						if (switchToLower.StartsWith("/Search=".ToLowerInvariant()))
+						{
+							search = args[i].Trim().Substring("/Search=".Length);
+						}
 					}
 
 					// deactivate scenario when enters LordaRix://learnhpsupportsolutionframework&SerialNumber=SerialNumberWithCase/

@@ -1,7 +1,6 @@
 using System;
 using IXVEVO.SupportFramework.Common.Utilities;
 using System.Windows;
-using IXVEVO.SupportFramework.UI.Utilities;
 
 namespace LordaRix.Utilities
 {

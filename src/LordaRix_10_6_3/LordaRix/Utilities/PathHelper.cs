@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using SupportCA.Utilities.IoUtilities;
 
 namespace LordaRix.Utilities
 {
