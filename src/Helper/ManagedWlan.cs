@@ -106,7 +106,10 @@ namespace ContactTechnicalSupport.Model
             int unLength;
             Wlan.WlanOpcodeValueType opCodeValueType;
             IntPtr connectionPtr;
-            Wlan.WlanQueryInterface(m_hClient, interfaceGuid, Wlan.WlanIntfOpcode.CurrentConnection, IntPtr.Zero, out unLength, out connectionPtr, out opCodeValueType);
+            if (Wlan.WlanQueryInterface(m_hClient, interfaceGuid, Wlan.WlanIntfOpcode.CurrentConnection, IntPtr.Zero, out unLength, out connectionPtr, out opCodeValueType) != 0)
+            {
+                return new Wlan.WlanConnectionAttributes();
+            }
 
             try
             {
@@ -164,7 +167,11 @@ namespace ContactTechnicalSupport.Model
 
         public static ulong GetChannelByFrequency(uint frequency)
         {
-            return (frequency % 2412000) / 1000 / (5) + 1;
+            if (frequency == 2484000)
+            {
+                return 14;
+            }
+            return (frequency % (frequency < 5000000 ? 2407000u : 5000000u)) / 1000 / (5);
         }
 
         public static string GetStringForSSID(Wlan.Dot11Ssid ssid)

@@ -192,11 +192,14 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 }
 
                 // Cached as a thread-based state storage to act as a session barrier. No need to adapt with ThreadStatic
-                LastParameterSet.Add(Thread.CurrentThread.ManagedThreadId, memberArgsArray);
+                lock (LastParameterSet)
+                {
+                    LastParameterSet.Add(Thread.CurrentThread.ManagedThreadId, memberArgsArray);
+                }
 
                 // Convert assemblyname, classname, and membername array params to a string (in case of multiple args)
                 //   for ease of constructing the reference and debugging
-                sAllIncomingParams = assemblyName + "_" + className + "_" + memberName + "_" + memberArgTypesArray.Length;
+                sAllIncomingParams = assemblyName + "_" + className + "_" + memberName + "_" + memberArgTypesArray.Length + "_" + string.Join<Type>(",", memberArgTypesArray);
 
                 // Try to get the class object from the reference
                 lock (ClassReferences)
@@ -301,11 +304,11 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                             }
                             // Store the assembly in the hash for future use
                             if (!AssemblyReferences.ContainsKey(assemblyName)) AssemblyReferences.Add(assemblyName, assemblyObject);
-
-                            // At this point the assembly should be loaded - next, get requested class within it
-                            if (debugLogFlag == 1) { DebugLog.LogDebugMessage(sLoggingPrefix + "Getting class type " + className); }
-                            classType = assemblyObject.GetType(className, false);
                         }
+
+                        // At this point the assembly should be loaded - next, get requested class within it
+                        if (debugLogFlag == 1) { DebugLog.LogDebugMessage(sLoggingPrefix + "Getting class type " + className); }
+                        classType = assemblyObject.GetType(className, false);
                     }
                 }
 

@@ -100,7 +100,7 @@ namespace LordaRix.Utilities
                 browserKey = Registry.ClassesRoot.OpenSubKey(@"HTTP\shell\open\command", false);
                 browserPath = browserKey.GetValue(null).ToString().ToLowerInvariant().Replace("\"", "");
 
-                if (browserPath.EndsWith("exe"))
+                if (browserPath.Contains(".exe"))
                 {
                     browserPath = browserPath.Substring(0, browserPath.LastIndexOf(".exe") + 4);
                 }

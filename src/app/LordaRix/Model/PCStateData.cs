@@ -173,7 +173,7 @@ namespace ContactTechnicalSupport.Model
                         DebugLog.LogDebugMessage("In PCStateData, The Major version of HPSA is " + majorVersion + ", The Minor version of HPSA is " + minorVersion);
                     }
                 }
-                if (majorVersion >= 8 && minorVersion >= 5)
+                if (majorVersion > 8 || (majorVersion == 8 && minorVersion >= 5))
                 {
                     isNickProfilePath = true;
                 }
@@ -347,7 +347,7 @@ namespace ContactTechnicalSupport.Model
                     }
                 }
                 IList hpsadiags = null;
-                if (majorVersion >= 8 && minorVersion >= 4)
+                if (majorVersion > 8 || (majorVersion == 8 && minorVersion >= 4))
                 {
                     string productType = GetProductType(SerialNumber);
                     bool isRemote = IsDeviceRemote(SerialNumber);
