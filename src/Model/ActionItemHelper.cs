@@ -46,27 +46,27 @@ namespace ContactTechnicalSupport.Model
             int iMinor = 0;
             List<string> listCritical = new List<string>();
             List<string> listRecommend = new List<string>();
-            string strDORDALIOVerion = string.Empty;
+            string strHPSAVersion = string.Empty;
             string strLogsPath = string.Empty;
             string actionLogsPath = string.Empty;
             try
             {
                 strLogsPath = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "LogsPath", null, null, true, true).ToString();
                 actionLogsPath = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "ActionLogsPath", null, null, true, true).ToString();
-                strDORDALIOVerion = FileVersionInfo.GetVersionInfo((DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath", null, null, true, true)).ToString() + "HPSF.exe").FileVersion;
+                strHPSAVersion = FileVersionInfo.GetVersionInfo((DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath", null, null, true, true)).ToString() + "HPSF.exe").FileVersion;
             }
             catch
             {
-                strDORDALIOVerion = "8.7.1.1";
+                strHPSAVersion = "8.7.1.1";
             }
             if (DebugLog.IsDebug)
             {
-                DebugLog.LogDebugMessage("In PCStateData, The DORDALIO version is " + strDORDALIOVerion, DebugLog.IndentType.None);
+                DebugLog.LogDebugMessage("In PCStateData, The HPSA version is " + strHPSAVersion, DebugLog.IndentType.None);
             }
 
-            // strDORDALIOVerion is expected to be in the form w.x, w.x.y, or w.x.y.z
+            // strHPSAVersion is expected to be in the form w.x, w.x.y, or w.x.y.z
             // so the first array item is the major and the second array item is minor
-            string[] strVersions = strDORDALIOVerion.Split('.');
+            string[] strVersions = strHPSAVersion.Split('.');
             if (strVersions.Length >= 2)
             {
                 if (!System.Int32.TryParse(strVersions[0], out iMajor))
@@ -80,7 +80,7 @@ namespace ContactTechnicalSupport.Model
                 }
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage("In PCStateData, The Major version of DORDALIO is " + iMajor.ToString() + ", The Minor version of DORDALIO is " + iMinor.ToString(), DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage("In PCStateData, The Major version of HPSA is " + iMajor.ToString() + ", The Minor version of HPSA is " + iMinor.ToString(), DebugLog.IndentType.None);
                 }
 
                 int iCriticalCount = 0;
@@ -166,7 +166,7 @@ namespace ContactTechnicalSupport.Model
                         var result = iCriticalCount.ToString() + "-" + iRecommendedCount.ToString();
                         if (DebugLog.IsDebug)
                         {
-                            DebugLog.LogDebugMessage(@"In PCStateData, The DORDALIO is 8.5 the result is " + result, DebugLog.IndentType.None);
+                            DebugLog.LogDebugMessage(@"In PCStateData, The HPSA is 8.5 the result is " + result, DebugLog.IndentType.None);
                         }
                         return result;
                     }

@@ -6,7 +6,7 @@ namespace LordaRix.Utilities
 {
     class ErrorWindow
     {
-        public static bool isDORDALIO7
+        public static bool isHPSA7
         {
             get
             {
@@ -25,7 +25,7 @@ namespace LordaRix.Utilities
 
                 try
                 {
-                    if (!isDORDALIO7)
+                    if (!isHPSA7)
                     {
                         DynamicInvoke.GACFromMicrosoftNET = true;
                     }

@@ -267,10 +267,10 @@ namespace LordaRix.Utilities
                         string productLine = "";
                         try
                         {
-                            RegistryKey dordalioKey = Registry.LocalMachine.OpenSubKey("Software\\" + PathHelper.set64BitPath() + "HP\\HPActiveSupport");
-                            if (dordalioKey != null)
+                            RegistryKey hpaKey = Registry.LocalMachine.OpenSubKey("Software\\" + PathHelper.set64BitPath() + "HP\\HPActiveSupport");
+                            if (hpaKey != null)
                             {
-                                string strPL = (string)dordalioKey.GetValue("ProductLine", "");
+                                string strPL = (string)hpaKey.GetValue("ProductLine", "");
                                 if (!string.IsNullOrEmpty(strPL) && strPL.Length >= 11)
                                 {
                                     productLine = strPL.Substring(9, 2);

@@ -1696,8 +1696,8 @@ namespace ContactTechnicalSupport.Model
                             DebugLog.LogDebugMessage("In HDSmartStatus, Status is:" + (hd["Status"] == null ? "" : hd["Status"].ToString()));
                         }
 
-                        object olus = hd["Model"];
-                        if (olus != null && !String.IsNullOrEmpty(olus.ToString()))
+                        object model = hd["Model"];
+                        if (model != null && !String.IsNullOrEmpty(model.ToString()))
                         {
                             sb.Append("," + (hd["Status"] == null ? "NA" : hd["Status"].ToString()));
                         }
@@ -1783,10 +1783,10 @@ namespace ContactTechnicalSupport.Model
                     ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Volume");
                     foreach (ManagementObject volume in searcher.Get())
                     {
-                        string LabelowItemow = (string)volume["Label"];
-                        if (!string.IsNullOrEmpty(LabelowItemow))
+                        string label = (string)volume["Label"];
+                        if (!string.IsNullOrEmpty(label))
                         {
-                            if (LabelowItemow.ToUpper().Contains("RECOVERY") || LabelowItemow.ToUpper() == "FACTORY_IMAGE")
+                            if (label.ToUpper().Contains("RECOVERY") || label.ToUpper() == "FACTORY_IMAGE")
                             {
                                 return "1";
                             }
