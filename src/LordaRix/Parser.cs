@@ -1230,7 +1230,7 @@ namespace LordaRix
 
 						if (!string.IsNullOrEmpty(printerPath))
 						{
-							bool IsPingOK = false;
+							bool isPingFailed = false;
 
 							try
 							{
@@ -1257,16 +1257,16 @@ namespace LordaRix
 								}
 								else
 								{
-									IsPingOK = true;
+									isPingFailed = true;
 								}
 							}
 							catch
 							{
-								IsPingOK = true;
+								isPingFailed = true;
 							}
 
 							// Add error dialog based on the ping result.
-							if (IsPingOK)
+							if (isPingFailed)
 							{
 								string caption = "Printer Home Page";
 								string message =
@@ -1360,7 +1360,7 @@ namespace LordaRix
 										strProgFiles + @"\Hewlett-Packard\HP Recovery Manager\rebecca.exe";
 									string rmPath = strProgFiles + @"\Hewlett-Packard\Recovery\RecoveryMgr.exe";
 
-									bool isRebecca = false;
+									bool isRecoveryMgr = false;
 									if (File.Exists(rebeccaPath2))
 									{
 										rebeccaPath = rebeccaPath2;
@@ -1372,7 +1372,7 @@ namespace LordaRix
 									else if (File.Exists(rmPath))
 									{
 										rebeccaPath = rmPath;
-										isRebecca = true;
+										isRecoveryMgr = true;
 									}
 
 									if (string.IsNullOrEmpty(rebeccaPath) || !File.Exists(rebeccaPath))
@@ -1391,7 +1391,7 @@ namespace LordaRix
 									    || Security.Validation.VerifyHPSignature(rebeccaPath, "hp inc"))
 									{
 										ProcessStartInfo processInfo = new ProcessStartInfo();
-										if (isRebecca)
+										if (isRecoveryMgr)
 										{
 											processInfo.Arguments = action; // param like -a ClarityGUI
 										}
@@ -2560,7 +2560,7 @@ namespace LordaRix
 							}
 
 							string hCategory = "Storage.Health";
-							var HEventCount =
+							var hddPreviousEvents =
 								previousEventList.Where(e => e.Category == "Storage.Health").ToList();
 
 							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
@@ -2572,7 +2572,7 @@ namespace LordaRix
 
 							try
 							{
-								foreach (var hd in HEventCount)
+								foreach (var hd in hddPreviousEvents)
 								{
 									string hSerial = string.Empty;
 									string hIndex = hd.Index;

@@ -248,9 +248,9 @@ namespace ContactTechnicalSupport.Model
                     {
                         if (File.Exists(strLogsPath + "HealthCheckAC.xml"))
                         {
-                            XmlDocument objRegistryDoc = new XmlDocument();
-                            objRegistryDoc.XmlResolver = null;
-                            objRegistryDoc.Load(strLogsPath + "HealthCheckAC.xml");
+                            XmlDocument xmlDocument = new XmlDocument();
+                            xmlDocument.XmlResolver = null;
+                            xmlDocument.Load(strLogsPath + "HealthCheckAC.xml");
 
                             XmlDocument persistanceFileTmp = null;
                             if (File.Exists(_LogsPath + "HC_Persistance.xml"))
@@ -259,7 +259,7 @@ namespace ContactTechnicalSupport.Model
                                 persistanceFileTmp.XmlResolver = null;
                                 persistanceFileTmp.Load(_LogsPath + "HC_Persistance.xml");
                             }
-                            XmlNodeList xnlIssueList = objRegistryDoc.SelectNodes("HC_ACheck/ISSUE");
+                            XmlNodeList xnlIssueList = xmlDocument.SelectNodes("HC_ACheck/ISSUE");
                             for (int i = 0; i < xnlIssueList.Count; i++)
                             {
                                 string strGUID = xnlIssueList[i].Attributes["GUID"].Value;
