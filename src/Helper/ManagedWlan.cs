@@ -51,7 +51,7 @@ namespace ContactTechnicalSupport.Model
             Wlan.WlanInterfaceInfoListHeader ifHeader = (Wlan.WlanInterfaceInfoListHeader)Marshal.PtrToStructure(ifListPtr, typeof(Wlan.WlanInterfaceInfoListHeader));
             long listOffset = ifListPtr.ToInt64() + Marshal.SizeOf(ifHeader);
             Wlan.WlanInterfaceInfo[] infos = new Wlan.WlanInterfaceInfo[(int)ifHeader.numberOfItems];
-            for (int i = 0; i < (long)ifHeader.numberOfItems; i++)
+            for (int i = 0; i < ifHeader.numberOfItems; i++)
             {
                 infos[i] = (Wlan.WlanInterfaceInfo)Marshal.PtrToStructure(new IntPtr(listOffset), typeof(Wlan.WlanInterfaceInfo));
                 listOffset += Marshal.SizeOf(typeof(Wlan.WlanInterfaceInfo));
@@ -88,7 +88,7 @@ namespace ContactTechnicalSupport.Model
             Wlan.WlanAvailableNetworkListHeader availableNetworkListHeader = (Wlan.WlanAvailableNetworkListHeader)Marshal.PtrToStructure(availableNetworkListPtr, typeof(Wlan.WlanAvailableNetworkListHeader));
             long listOffset = availableNetworkListPtr.ToInt64() + Marshal.SizeOf(availableNetworkListHeader);
             Wlan.WlanAvailableNetwork[] availableNetworkList = new Wlan.WlanAvailableNetwork[(int)availableNetworkListHeader.numberOfItems];
-            for (int i = 0; i < (long)availableNetworkListHeader.numberOfItems; i++)
+            for (int i = 0; i < availableNetworkListHeader.numberOfItems; i++)
             {
                 availableNetworkList[i] = (Wlan.WlanAvailableNetwork)Marshal.PtrToStructure(
                     new IntPtr(listOffset), typeof(Wlan.WlanAvailableNetwork));
@@ -144,7 +144,7 @@ namespace ContactTechnicalSupport.Model
                     Marshal.SizeOf(bss_list_header);
                 Wlan.WlanBssEntry[] bss_entrys =
                     new Wlan.WlanBssEntry[(int)bss_list_header.numberOfItems];
-                for (int i = 0; i < (long)bss_list_header.numberOfItems; i++)
+                for (int i = 0; i < bss_list_header.numberOfItems; i++)
                 {
                     bss_entrys[i] = (Wlan.WlanBssEntry)Marshal.PtrToStructure(
                         new IntPtr(list_iterator_long), typeof(Wlan.WlanBssEntry));
@@ -171,7 +171,7 @@ namespace ContactTechnicalSupport.Model
             {
                 return 14;
             }
-            return (frequency % (frequency < 5000000 ? 2407000u : 5000000u)) / 1000 / (5);
+            return (frequency % (frequency < 5000000 ? 2407000u : 5000000u)) / 1000 / 5;
         }
 
         public static string GetStringForSSID(Wlan.Dot11Ssid ssid)

@@ -147,7 +147,7 @@ namespace LordaRix
 			try
 			{
 				RegistryKey objectState =
-					Registry.LocalMachine.OpenSubKey(@"" + HPSF_HKLM + "\\" + @"ObjectState");
+					Registry.LocalMachine.OpenSubKey(HPSF_HKLM + @"\ObjectState");
 
 				if (objectState == null)
 				{
@@ -737,7 +737,7 @@ namespace LordaRix
 
 							hpaKey.SetValue("IsWindiagExist", "true");
 							var info = FileVersionInfo.GetVersionInfo(Common.GetShortcutTarget(shortcutpath));
-							hpaKey.SetValue("WindiagVersion", info.ProductVersion.ToString());
+							hpaKey.SetValue("WindiagVersion", info.ProductVersion);
 						}
 
 						RegistryKey regKeyFilter = Registry.ClassesRoot.OpenSubKey(
@@ -810,7 +810,7 @@ namespace LordaRix
 						}
 
 						var devicesKey =
-							Registry.LocalMachine.OpenSubKey(@"" + Devices_HKLM,
+							Registry.LocalMachine.OpenSubKey(Devices_HKLM,
 								true); // SOFTWARE\\HP\HPActiveSupport\Devices
 						SetNoAVKey(devicesKey);
 					}
@@ -1308,7 +1308,7 @@ namespace LordaRix
 					break;
 				case "/bingmetricscollect":
 				{
-					var browserInfosKey = Registry.LocalMachine.OpenSubKey(@"" + HPSA_HKLM, true); // SOFTWARE\\HP\\HPActiveSupport
+					var browserInfosKey = Registry.LocalMachine.OpenSubKey(HPSA_HKLM, true); // SOFTWARE\\HP\\HPActiveSupport
 					browserInfosKey.DeleteValue("BrowserInfos", false);
 
 					string browserErrInfos = BingMetrics.GetBrowserErrorInfo();
@@ -1660,7 +1660,7 @@ namespace LordaRix
 				}
 
 				var regKey =
-					Registry.LocalMachine.OpenSubKey(@"" + HPSA_HKLM, true); // SOFTWARE\\HP\\HPActiveSupport
+					Registry.LocalMachine.OpenSubKey(HPSA_HKLM, true); // SOFTWARE\\HP\\HPActiveSupport
 				regKey.SetValue("IsPSDRPresent", isPSDRPresent);
 			}
 			catch (Exception exc)
@@ -2054,7 +2054,7 @@ namespace LordaRix
 					batteryAttributes = ProductConfig.EventRecords.GetBCROutAttributes(Common
 						.ProgramDataPath() +
 						@"\Hewlett-Packard\HP Support Framework\Logs\Application\BatteryCheck\BCROut.xml");
-					RegistryKey hostPcKey = Registry.LocalMachine.OpenSubKey(@"" + Devices_HKLM,
+					RegistryKey hostPcKey = Registry.LocalMachine.OpenSubKey(Devices_HKLM,
 						true); //"SOFTWARE\\HP\HPActiveSupport\Devices"
 					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
@@ -2171,9 +2171,7 @@ namespace LordaRix
 								{
 									string bComponentSN = item["SerialNumber"];
 
-									int Bvalue1 = Convert.ToInt32(item["ResultCode"].Replace("h", ""),
-										16);
-									string bValue = Bvalue1.ToString();
+									string bValue = bResultCode.ToString();
 									string bData = "0";
 									eventList.Add(new Event()
 									{
@@ -2273,22 +2271,20 @@ namespace LordaRix
 										}
 									}
 
-									string bValue1 = "1";
+									string bData = "1";
 
-									var bValue = Convert.ToInt32(item["ResultCode"].Replace("h", ""),
-										16);
-									var bData = bValue.ToString();
+									string bValue = bResultCode.ToString();
 									string bComponentSN1 = item["SerialNumber"];
 
 									eventList.Add(new Event()
 									{
 										Category = bCategory,
-										Value = bData,
+										Value = bValue,
 										EventDate = bEventDate,
 										ErrorId = bErrId,
 										FailureId = bFailureId,
 										ComponentSN = bComponentSN1,
-										Index = bValue1
+										Index = bData
 									});
 								}
 							}
@@ -2319,10 +2315,9 @@ namespace LordaRix
 									if (thisBattery != null)
 									{
 										componentSN = thisBattery["SerialNumber"];
-										int Bvalue1 = Convert.ToInt32(thisBattery["ResultCode"]
+										value = Convert.ToInt32(thisBattery["ResultCode"]
 												.Replace("h", ""),
-											16);
-										value = Bvalue1.ToString();
+											16).ToString();
 										failureId = thisBattery["FailureID"];
 									}
 								}
@@ -2333,10 +2328,9 @@ namespace LordaRix
 									if (thisBattery != null)
 									{
 										componentSN = thisBattery["SerialNumber"];
-										int Bvalue1 = Convert.ToInt32(thisBattery["ResultCode"]
+										value = Convert.ToInt32(thisBattery["ResultCode"]
 												.Replace("h", ""),
-											16);
-										value = Bvalue1.ToString();
+											16).ToString();
 										failureId = thisBattery["FailureID"];
 									}
 								}

@@ -187,7 +187,7 @@ namespace BingPopup {
             bool isBingAdded = false;
             try {
                 string appDataFilePath = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Mozilla\\Firefox");
-                string fireFoxExtensionFilePath = Path.Combine(appDataFilePath, GetCurrentFFProfilePath() + "\\extensions\\");;
+                string fireFoxExtensionFilePath = Path.Combine(appDataFilePath, GetCurrentFFProfilePath() + "\\extensions\\");
 
                 if (isVersion1) {
                     //Check if Bing extension file exists.
@@ -400,7 +400,7 @@ namespace BingPopup {
         /// <param name="section">Sectionname to search</param>
         /// <param name="key">Key value</param>
         internal static string ReadINISetting(string iniFilePath, string section, string key) {
-            StringBuilder result = new StringBuilder(Convert.ToInt32(255));
+            StringBuilder result = new StringBuilder(255);
             GetPrivateProfileString(section, key, "", result, 255, iniFilePath);
             return result.ToString();
         }
@@ -418,7 +418,7 @@ namespace BingPopup {
                 Marshal.FreeCoTaskMem(returnBuffer);
                 return null;
             }
-            string result = Marshal.PtrToStringAnsi(returnBuffer, (int)bytesReturned).ToString();
+            string result = Marshal.PtrToStringAnsi(returnBuffer, (int)bytesReturned);
             Marshal.FreeCoTaskMem(returnBuffer);
             return result.Substring(0, result.Length - 1).Split('\0');
         }
