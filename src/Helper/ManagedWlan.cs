@@ -131,6 +131,7 @@ namespace ContactTechnicalSupport.Model
                 dot11_ssid_ptr, net.dot11BssType, net.securityEnabled,
                 IntPtr.Zero, out network_bss_list) != 0)
             {
+                Marshal.FreeCoTaskMem(dot11_ssid_ptr);
                 Wlan.WlanFreeMemory(network_bss_list);
                 return 0;
             }
@@ -161,6 +162,7 @@ namespace ContactTechnicalSupport.Model
             }
             finally
             {
+                Marshal.FreeCoTaskMem(dot11_ssid_ptr);
                 Wlan.WlanFreeMemory(network_bss_list);
             }
         }
@@ -176,7 +178,7 @@ namespace ContactTechnicalSupport.Model
 
         public static string GetStringForSSID(Wlan.Dot11Ssid ssid)
         {
-            return System.Text.Encoding.ASCII.GetString(ssid.SSID, 0, (int)ssid.SSIDLength);
+            return System.Text.Encoding.UTF8.GetString(ssid.SSID, 0, (int)ssid.SSIDLength);
         }
     }   
 }

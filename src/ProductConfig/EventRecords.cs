@@ -11,10 +11,12 @@ namespace ProductConfig
         public static IEnumerable<EventRecord> GetEventRecords(string logName, string query)
         {
             EventLogQuery eventLogQuery = new EventLogQuery(logName, PathType.LogName, query);
-            EventLogReader reader = new EventLogReader(eventLogQuery);
-            EventRecord eventInstance;
-            while ((eventInstance = reader.ReadEvent()) != null)
-                yield return eventInstance;
+            using (EventLogReader reader = new EventLogReader(eventLogQuery))
+            {
+                EventRecord eventInstance;
+                while ((eventInstance = reader.ReadEvent()) != null)
+                    yield return eventInstance;
+            }
         }
 
         public static Dictionary<string, string> GetCEEmentAttributes(EventRecord eventRecord)

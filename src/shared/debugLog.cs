@@ -169,14 +169,14 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                         // Update registry debug flag as well
                         m_DebugFlagRegkey.SetValue("debug", m_IsDebug.ToString());
                         m_DebugFlagRegkey.Flush();
-
-                        // Call Init with the current debug flag 
-                        InitializeLog(); // false
                     }
                     catch (Exception)
                     {
                         // Ignore
                     }
+
+                    // Call Init with the current debug flag 
+                    InitializeLog(); // false
                 }
             }
         }
@@ -193,6 +193,11 @@ namespace IXVEVO.SupportFramework.Common.Utilities
 
         public static void AppendSpeicalLineInLog(string str)
         {
+            if (!m_IsDebug)
+            {
+                return;
+            }
+
             try
             {
                 lock (MessageLock)
@@ -220,6 +225,11 @@ namespace IXVEVO.SupportFramework.Common.Utilities
 
         public static void AppendSpeicalPreLineInLog(string str)
         {
+            if (!m_IsDebug)
+            {
+                return;
+            }
+
             try
             {
                 lock (MessageLock)
@@ -313,6 +323,11 @@ namespace IXVEVO.SupportFramework.Common.Utilities
 
             // This uses registry debug flag cached in the IXVEVO Support Framework key, (registry location may be different for different projects)
 
+            if (m_DebugFlagRegkey != null)
+            {
+                m_DebugFlagRegkey.Close();
+                m_DebugFlagRegkey = null;
+            }
             try { m_DebugFlagRegkey = Registry.LocalMachine.OpenSubKey(debugFlagRegKeyPath, true); }
             catch (Exception)
             {
@@ -374,17 +389,23 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         /// <param name="usePIDPrefix">Flag for usePIDPrefix</param>
         private static void InitializeLog(bool usePIDPrefix = false)
         {
-            // Re-initialize the buffer in case of log file path change
+            // Create the buffer once; messages still pending when the log file path changes go to the new file
             if (m_IsDebug)
             {
                 if (usePIDPrefix)
                 {
                     PIDPrefix = " pid(" + System.Diagnostics.Process.GetCurrentProcess().Id + ")";
                 }
-                m_Messages = new ObservableCollection<string>();
+                lock (MessageLock)
+                {
+                    if (m_Messages == null)
+                    {
+                        m_Messages = new ObservableCollection<string>();
 
-                // Subscribe to message buffer changes and create thread to pump events upon change of the collection
-                m_Messages.CollectionChanged += _messages_CollectionChanged;
+                        // Subscribe to message buffer changes and create thread to pump events upon change of the collection
+                        m_Messages.CollectionChanged += _messages_CollectionChanged;
+                    }
+                }
 
                 // Write debug session marker at the head of the debug log
                 LogDebugMessage(null);
@@ -460,6 +481,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 bool failWriteToFile = false;
                 while (retry < maxRetry)
                 {
+                    failWriteToFile = false;
                     try
                     {
                         lock (MessageLock)
@@ -561,40 +583,41 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 return;
             }
 
-            // New indent options - support indenting underlying debug message by pre-pending spaces
-            if (indent == IndentType.Indent)
+            // The indent state is shared by all threads, so it changes with the message under the lock
+            lock (MessageLock)
             {
-                m_IndentCount += 2;
-            }
-            else if (indent == IndentType.Outdent)
-            {
-                m_IndentCount -= 2;
-                if (m_IndentCount < 0)
-                { m_IndentCount = 0; }
-                m_IndentStr = m_IndentCount > 0 ?
-                  String.Empty.PadRight(m_IndentCount) : String.Empty;
-            }
+                // New indent options - support indenting underlying debug message by pre-pending spaces
+                if (indent == IndentType.Indent)
+                {
+                    m_IndentCount += 2;
+                }
+                else if (indent == IndentType.Outdent)
+                {
+                    m_IndentCount -= 2;
+                    if (m_IndentCount < 0)
+                    { m_IndentCount = 0; }
+                    m_IndentStr = m_IndentCount > 0 ?
+                      String.Empty.PadRight(m_IndentCount) : String.Empty;
+                }
 
-            // Add the log message if it is not null
-            try
-            {
-                lock (MessageLock)
+                // Add the log message if it is not null
+                try
                 {
                     if (logMessage != null)
                     {
                         m_Messages.Add(DateTime.Now.ToString() + PIDPrefix + ": " + m_IndentStr + logMessage);
                     }
                 }
-            }
-            catch
-            { }
+                catch
+                { }
 
-            // Any debug message AFTER the "indent" needs to start with the added number of spaces to indent the message
-            // so neither "Indent" nor "Outdent" needs "reset" after being called - the number of spaces being pre-added to
-            // the message will correctly indent it
-            if (indent == IndentType.Indent)
-            {
-                m_IndentStr = String.Empty.PadRight(m_IndentCount);
+                // Any debug message AFTER the "indent" needs to start with the added number of spaces to indent the message
+                // so neither "Indent" nor "Outdent" needs "reset" after being called - the number of spaces being pre-added to
+                // the message will correctly indent it
+                if (indent == IndentType.Indent)
+                {
+                    m_IndentStr = String.Empty.PadRight(m_IndentCount);
+                }
             }
         }
 

@@ -6,6 +6,7 @@ using Xunit;
 namespace LordaRix.Tests
 {
     // ParseArguments normalises the arguments; ActionDispatcher names WPF and does not run under Mono.
+    [Collection("DebugLog")]
     public class ParserTests
     {
         public ParserTests()

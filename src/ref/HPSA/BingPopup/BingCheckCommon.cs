@@ -251,12 +251,13 @@ namespace BingPopup {
         /// <returns>true if bing extension exists else false</returns>
         internal static bool IsSpecificHomePageExists_FireFox(bool isVersion1) {
             bool isBingAdded = false;
+            StreamReader streamReader = null;
             try {               
                 string appDataFilePath = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Mozilla\\Firefox");
                 string fireFoxExtensionFilePath = Path.Combine(appDataFilePath, GetCurrentFFProfilePath() + "\\prefs.js");               
 
                 if (File.Exists(fireFoxExtensionFilePath)) {
-                    StreamReader streamReader = new StreamReader(fireFoxExtensionFilePath);
+                    streamReader = new StreamReader(fireFoxExtensionFilePath);
                     while (!streamReader.EndOfStream) {
                         string sLine = streamReader.ReadLine();
                         if (sLine.Contains("browser.startup.homepage")) {     
@@ -281,6 +282,9 @@ namespace BingPopup {
             }
             catch (Exception exp) {
                 if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Exception in IsSpecificHomePageExists_FireFox method: " + exp.Message);
+            }
+            finally {
+                if (streamReader != null) streamReader.Close();
             }
 
             return isBingAdded;
