@@ -67,13 +67,15 @@ namespace LordaRix
 				wowNode = "";
 			}
 
-			if (Registry.LocalMachine.OpenSubKey("Software\\" + wowNode + @"HP\HPActiveSupport\HPSF") != null)
+			using (RegistryKey hpsfKey = Registry.LocalMachine.OpenSubKey("Software\\" + wowNode + @"HP\HPActiveSupport\HPSF"))
 			{
-				object country = Registry.LocalMachine.OpenSubKey("Software\\" + wowNode + @"HP\HPActiveSupport\HPSF")
-					.GetValue("Country");
-				if (country != null && !string.IsNullOrEmpty(country.ToString()) && country.ToString().Length == 2)
+				if (hpsfKey != null)
 				{
-					return country.ToString();
+					object country = hpsfKey.GetValue("Country");
+					if (country != null && !string.IsNullOrEmpty(country.ToString()) && country.ToString().Length == 2)
+					{
+						return country.ToString();
+					}
 				}
 			}
 
@@ -2059,7 +2061,7 @@ namespace LordaRix
 					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
 						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(
-							"hostPcKey=" + hostPcKey.ToString(),
+							"hostPcKey=" + hostPcKey,
 							DebugLog.IndentType.None);
 					}
 
@@ -2695,10 +2697,11 @@ namespace LordaRix
 										DebugLog.IndentType.None);
 								}
 
-								StreamWriter sw =
-									new StreamWriter(filePath);
-								sw.Write(eventData);
-								sw.Close();
+								using (StreamWriter sw =
+									new StreamWriter(filePath))
+								{
+									sw.Write(eventData);
+								}
 							}
 							catch (Exception exc)
 							{

@@ -215,19 +215,18 @@ namespace ContactTechnicalSupport.Model
                                 if (!IsIgnoredIssue(strGUID, persistanceFileTmp, false))
                                 {
                                     bool isFreeInfo = xnlIssueList[i].SelectSingleNode("FREEINFO/TYPE") != null;
+                                    // a freeinfo issue has its severity and title under FREEINFO, a detected issue has them on itself
+                                    string strInfoPath = isFreeInfo ? "FREEINFO/" : "";
                                     if (strStatus == "Detected" | isFreeInfo)
                                     {
                                         // freeinfo issues are also threated as unhandled issue
-                                        if (isFreeInfo)
+                                        if (xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY") != null && xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY").InnerText == "Alert")
                                         {
-                                            if (xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY") != null && xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY").InnerText == "Alert")
-                                            {
-                                                listCritical.Add(xnlIssueList[i].SelectSingleNode("FREEINFO/TITLE").InnerText);
-                                            }
-                                            else if (xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY") != null && xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY").InnerText == "Warning")
-                                            {
-                                                listRecommend.Add(xnlIssueList[i].SelectSingleNode("FREEINFO/TITLE").InnerText);
-                                            }
+                                            listCritical.Add(xnlIssueList[i].SelectSingleNode(strInfoPath + "TITLE").InnerText);
+                                        }
+                                        else if (xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY") != null && xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY").InnerText == "Warning")
+                                        {
+                                            listRecommend.Add(xnlIssueList[i].SelectSingleNode(strInfoPath + "TITLE").InnerText);
                                         }
                                     }
                                 }
@@ -267,19 +266,18 @@ namespace ContactTechnicalSupport.Model
                                 if (!IsIgnoredIssue(strGUID, persistanceFileTmp, false))
                                 {
                                     bool isFreeInfo = xnlIssueList[i].SelectSingleNode("FREEINFO/TYPE") != null;
+                                    // a freeinfo issue has its severity and title under FREEINFO, a detected issue has them on itself
+                                    string strInfoPath = isFreeInfo ? "FREEINFO/" : "";
                                     if (strStatus == "Detected" | isFreeInfo)
                                     {
                                         // freeinfo issues are also threated as unhandled issue
-                                        if (isFreeInfo)
+                                        if (xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY") != null && xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY").InnerText == "Alert")
                                         {
-                                            if (xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY") != null && xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY").InnerText == "Alert")
-                                            {
-                                                listCritical.Add(xnlIssueList[i].SelectSingleNode("FREEINFO/TITLE").InnerText);
-                                            }
-                                            else if (xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY") != null && xnlIssueList[i].SelectSingleNode("FREEINFO/SEVERITY").InnerText == "Warning")
-                                            {
-                                                listRecommend.Add(xnlIssueList[i].SelectSingleNode("FREEINFO/TITLE").InnerText);
-                                            }
+                                            listCritical.Add(xnlIssueList[i].SelectSingleNode(strInfoPath + "TITLE").InnerText);
+                                        }
+                                        else if (xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY") != null && xnlIssueList[i].SelectSingleNode(strInfoPath + "SEVERITY").InnerText == "Warning")
+                                        {
+                                            listRecommend.Add(xnlIssueList[i].SelectSingleNode(strInfoPath + "TITLE").InnerText);
                                         }
                                     }
                                 }

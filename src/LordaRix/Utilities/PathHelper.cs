@@ -13,7 +13,7 @@ namespace LordaRix.Utilities
 
                 if (returnStr.IndexOf(" (x86)") > 0)
                 {
-                    returnStr.Replace("(x86)", "");
+                    returnStr = returnStr.Replace(" (x86)", "");
                 }
 
                 // On a 64-bit OS use the x86 Program Files folder.

@@ -66,6 +66,7 @@ namespace LordaRix.Utilities
                 if (key != null)
                 {
                     object value = key.GetValue("RedirectServer");
+                    key.Close();
                     if (value == null)
                     {
                         return "https://redirector.example/Common/npcRedirectorPage.asp";
@@ -238,6 +239,7 @@ namespace LordaRix.Utilities
                             if (hphcKey != null)
                             {
                                 lang = hphcKey.GetValue("Lang", "").ToString();
+                                hphcKey.Close();
                             }
 
                             Regex re = new Regex(@"[a-zA-Z0-9]{2}-[a-zA-Z0-9]{2}");
@@ -271,6 +273,7 @@ namespace LordaRix.Utilities
                             if (hpaKey != null)
                             {
                                 string strPL = (string)hpaKey.GetValue("ProductLine", "");
+                                hpaKey.Close();
                                 if (!string.IsNullOrEmpty(strPL) && strPL.Length >= 11)
                                 {
                                     productLine = strPL.Substring(9, 2);

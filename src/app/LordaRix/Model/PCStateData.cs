@@ -30,7 +30,7 @@ namespace ContactTechnicalSupport.Model
           string lpAppName,
           string lpKeyName,
           string lpDefault,
-          string lpReturnString,
+          StringBuilder lpReturnString,
           int nSize,
           string lpFilename);
 
@@ -196,10 +196,12 @@ namespace ContactTechnicalSupport.Model
             {
                 //to make LocalPC (registryKeyText start with HP) to be front of list
                 string registryKeyPath = @"Software\" + Set64BitPath() + @"HP\HPActiveSupport\Devices";
-                RegistryKey subscription_dev = Registry.LocalMachine.OpenSubKey(registryKeyPath);
-                if (subscription_dev != null && subscription_dev.GetValue("NickProfile", null) != null)
+                using (RegistryKey subscription_dev = Registry.LocalMachine.OpenSubKey(registryKeyPath))
                 {
-                    sbtoolsname.Append(Getdiags(""));
+                    if (subscription_dev != null && subscription_dev.GetValue("NickProfile", null) != null)
+                    {
+                        sbtoolsname.Append(Getdiags(""));
+                    }
                 }
             }
             else
@@ -237,11 +239,13 @@ namespace ContactTechnicalSupport.Model
                                     DebugLog.LogDebugMessage("In Get all diags, current: " + subDeviceSNs[i] + " Time: " + DateTime.Now.ToLongTimeString());
                                 }
                             }
+                            if (deviceSN != null) deviceSN.Close();
                         }
                     }
                 }
                 //From HPSA local machine
                 regText_user = @"Software\" + Set64BitPath() + @"HP\HPActiveSupport\Devices";
+                if (subscription != null) subscription.Close();
                 subscription = Registry.LocalMachine.OpenSubKey(regText_user);
                 if (subscription != null)
                 {
@@ -280,6 +284,7 @@ namespace ContactTechnicalSupport.Model
                                     DebugLog.LogDebugMessage("In Get all diags, current: " + subDeviceSNs[i] + " Time: " + DateTime.Now.ToLongTimeString());
                                 }
                             }
+                            if (deviceSN != null) deviceSN.Close();
                         }
                     }
                 }
@@ -494,7 +499,10 @@ namespace ContactTechnicalSupport.Model
                         {
                             if (sn.ToLower() == SerialNumber.ToLower())
                             {
-                                productType = subscription.OpenSubKey(sn).GetValue("ProductType", "1").ToString().Trim();// If the product type is unknown then assume it is a printer type.
+                                using (RegistryKey deviceKey = subscription.OpenSubKey(sn))
+                                {
+                                    productType = deviceKey.GetValue("ProductType", "1").ToString().Trim();// If the product type is unknown then assume it is a printer type.
+                                }
                             }
                         }
                     }
@@ -503,6 +511,7 @@ namespace ContactTechnicalSupport.Model
                 {
                     //Look for devices in HPSA
                     regText_user = @"Software\" + Set64BitPath() + @"HP\HPActiveSupport\Devices";
+                    if (subscription != null) subscription.Close();
                     subscription = Registry.LocalMachine.OpenSubKey(regText_user);
                     if (subscription != null)
                     {
@@ -520,7 +529,10 @@ namespace ContactTechnicalSupport.Model
                                 {
                                     if (sn.ToLower() == SerialNumber.ToLower())
                                     {
-                                        productType = subscription.OpenSubKey(sn).GetValue("ProductType", "1").ToString().Trim();// If the product type is unknown then assume it is a printer type.
+                                        using (RegistryKey deviceKey = subscription.OpenSubKey(sn))
+                                        {
+                                            productType = deviceKey.GetValue("ProductType", "1").ToString().Trim();// If the product type is unknown then assume it is a printer type.
+                                        }
                                     }
                                 }
                             }
@@ -1076,6 +1088,7 @@ namespace ContactTechnicalSupport.Model
                         }
                         if (!string.IsNullOrEmpty(FullSerialNumber))
                         {
+                            if (key != null) key.Close();
                             key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"HP\HPActiveSupport\HPSF\Warranty\" + FullSerialNumber);
                             if (key != null)
                             {
@@ -1085,17 +1098,19 @@ namespace ContactTechnicalSupport.Model
                         //for 	HPA on remote devices
                         if (string.IsNullOrEmpty(result))
                         {
+                            if (key != null) key.Close();
                             key = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + serialNumber);
                             if (key != null)
                             {
                                 UseFullSerial = (string)key.GetValue("UseFullSerial", "");
                             }
-                            if (UseFullSerial.ToLowerInvariant() == "True".ToLowerInvariant())
+                            if (key != null && UseFullSerial.ToLowerInvariant() == "True".ToLowerInvariant())
                             {
                                 FullSerialNumber = (string)key.GetValue("FullSerialNumber", "");
                             }
                             if (!string.IsNullOrEmpty(FullSerialNumber))
                             {
+                                if (key != null) key.Close();
                                 key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"HP\HPActiveSupport\HPSF\Warranty\" + FullSerialNumber);
                                 if (key != null)
                                 {
@@ -1106,6 +1121,7 @@ namespace ContactTechnicalSupport.Model
                         //get from shortserial key
                         if (string.IsNullOrEmpty(result))
                         {
+                            if (key != null) key.Close();
                             key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"HP\HPActiveSupport\HPSF\Warranty\" + serialNumber);
                             if (key != null)
                             {
@@ -1113,6 +1129,7 @@ namespace ContactTechnicalSupport.Model
                             }
                             if (string.IsNullOrEmpty(result))
                             {
+                                if (key != null) key.Close();
                                 key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"HP\HPActiveSupport\Devices\" + serialNumber);
                                 if (key != null)
                                 {
@@ -1121,6 +1138,7 @@ namespace ContactTechnicalSupport.Model
                             }
                             if (string.IsNullOrEmpty(result))
                             {
+                                if (key != null) key.Close();
                                 key = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + serialNumber);
                                 if (key != null)
                                 {
@@ -1139,6 +1157,7 @@ namespace ContactTechnicalSupport.Model
                         }
                         if (string.IsNullOrEmpty(result))
                         {
+                            if (key != null) key.Close();
                             key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"HP\HPActiveSupport\Devices\" + serialNumber);
                             if (key != null)
                             {
@@ -1147,6 +1166,7 @@ namespace ContactTechnicalSupport.Model
                         }
                         if (string.IsNullOrEmpty(result))
                         {
+                            if (key != null) key.Close();
                             key = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + serialNumber);
                             if (key != null)
                             {
@@ -1210,6 +1230,7 @@ namespace ContactTechnicalSupport.Model
                 if (key != null)
                 {
                     oid = (string)key.GetValue("ProductOID", "");
+                    key.Close();
                     if (!string.IsNullOrEmpty(oid))
                     {
                         if (Regex.IsMatch(oid, "^[0-9]+$"))
@@ -1223,6 +1244,7 @@ namespace ContactTechnicalSupport.Model
                 if (key != null)
                 {
                     oid = (string)key.GetValue("ProductNameOid", "");
+                    key.Close();
                     if (!string.IsNullOrEmpty(oid))
                     {
                         if (Regex.IsMatch(oid, "^[0-9]+$"))
@@ -1251,6 +1273,7 @@ namespace ContactTechnicalSupport.Model
                 if (key != null)
                 {
                     sn = (string)key.GetValue("SerialNumber", string.Empty);
+                    key.Close();
                 }
                 if (string.IsNullOrEmpty(sn))
                 {
@@ -1260,6 +1283,7 @@ namespace ContactTechnicalSupport.Model
                     {
                         sn = wmibios_instance["IdentifyingNumber"].ToString();
                     }
+                    wmibios.Dispose();
 
                     //For some machines, the serial number will show in other place.
                     if (string.IsNullOrEmpty(sn))
@@ -1270,6 +1294,7 @@ namespace ContactTechnicalSupport.Model
                         {
                             sn = wmibios_instance["SerialNumber"].ToString();
                         }
+                        wmibios2.Dispose();
                     }
                 }
             }
@@ -1306,6 +1331,7 @@ namespace ContactTechnicalSupport.Model
                         }
                     }
 
+                    if (key != null) key.Close();
                     key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"HP\HPActiveSupport\Devices");
                     if (key != null)
                     {
@@ -1621,6 +1647,7 @@ namespace ContactTechnicalSupport.Model
                 if (key != null)
                 {
                     object o = key.GetValue("State");
+                    key.Close();
                     if (o != null && (int)o == 1)
                     {
                         return "1";
@@ -1750,7 +1777,7 @@ namespace ContactTechnicalSupport.Model
                         string tempPath = Path.Combine(strProgram86, @"Velvito-Packard\Recovery\RM.ini");
                         if (File.Exists(tempPath))
                         {
-                            string defaultValue = new string(' ', 128);
+                            StringBuilder defaultValue = new StringBuilder(128);
                             GetPrivateProfileString(
                                "RMCreator",
                                "MediaCreated",
@@ -1758,9 +1785,9 @@ namespace ContactTechnicalSupport.Model
                                defaultValue,
                                128,
                                tempPath);
-                            if (!string.IsNullOrEmpty(defaultValue))
+                            if (!string.IsNullOrEmpty(defaultValue.ToString()))
                             {
-                                string value = defaultValue.Split('\0')[0];
+                                string value = defaultValue.ToString().Split('\0')[0];
                                 if (!string.IsNullOrEmpty(value) && value.ToLowerInvariant() == "yes")
                                 {
                                     rm = "1";
@@ -1880,7 +1907,9 @@ namespace ContactTechnicalSupport.Model
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Dezide");
                 if (key != null)
                 {
-                    return (string)key.GetValue("dguidesession" + dgNumber, "");
+                    string value = (string)key.GetValue("dguidesession" + dgNumber, "");
+                    key.Close();
+                    return value;
                 }
                 return "";
             }
@@ -1894,7 +1923,9 @@ namespace ContactTechnicalSupport.Model
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Dezide");
                 if (key != null)
                 {
-                    return (string)key.GetValue("guidetitle" + dgNumber, "");
+                    string value = (string)key.GetValue("guidetitle" + dgNumber, "");
+                    key.Close();
+                    return value;
                 }
                 return "";
             }
@@ -1923,6 +1954,7 @@ namespace ContactTechnicalSupport.Model
                     sb.Append("|guidetitle" + c + "+" + guidetitle);
                 }
             }
+            key.Close();
             return sb.ToString();
         }
         private int SessionNumber
@@ -1932,7 +1964,9 @@ namespace ContactTechnicalSupport.Model
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Dezide");
                 if (key != null)
                 {
-                    return (int)key.GetValue("sessionnumber", -1);
+                    int number = (int)key.GetValue("sessionnumber", -1);
+                    key.Close();
+                    return number;
                 }
                 return -1;
             }
